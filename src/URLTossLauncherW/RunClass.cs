@@ -116,11 +116,11 @@ namespace URLTossLauncherW
                 {
                     Process[] processes = Process.GetProcessesByName("CDViewer");
                     uint pid = 0;
-                    IntPtr forgroundWindow = IntPtr.Zero;
+                    IntPtr foregroundWindow = IntPtr.Zero;
                     for (var i = 0; i < 100; i++)
                     {
-                        forgroundWindow = GetForegroundWindow();
-                        uint isTid = GetWindowThreadProcessId(forgroundWindow, out pid);
+                        foregroundWindow = GetForegroundWindow();
+                        uint isTid = GetWindowThreadProcessId(foregroundWindow, out pid);
                         using (Process p = Process.GetProcessById((int)pid))
                         {
                             if (p.ProcessName == strBrowser)
@@ -133,7 +133,7 @@ namespace URLTossLauncherW
                         System.Threading.Thread.CurrentThread.Join(300);
                     }
                     bool b = SetWindowPos(
-                        forgroundWindow,
+                        foregroundWindow,
                         IntPtr.Zero,
                         0, 0,
                         0, 0,
@@ -143,7 +143,7 @@ namespace URLTossLauncherW
                     {
                         bool moveWindow = SetWindowPos(
                             instance.MainWindowHandle,
-                            forgroundWindow,
+                            foregroundWindow,
                             0, 0,
                             0, 0,
                             SetWindowPosFlags.IgnoreMove | SetWindowPosFlags.IgnoreResize
