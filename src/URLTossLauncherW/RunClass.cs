@@ -120,7 +120,7 @@ namespace URLTossLauncherW
                     for (var i = 0; i < 100; i++)
                     {
                         foregroundWindow = GetForegroundWindow();
-                        uint isTid = GetWindowThreadProcessId(foregroundWindow, out pid);
+                        GetWindowThreadProcessId(foregroundWindow, out pid);
                         using (Process p = Process.GetProcessById((int)pid))
                         {
                             if (p.ProcessName == strBrowser)
@@ -130,9 +130,9 @@ namespace URLTossLauncherW
                             }
                             p.Dispose();
                         }
-                        System.Threading.Thread.CurrentThread.Join(300);
+                        Thread.CurrentThread.Join(300);
                     }
-                    bool b = SetWindowPos(
+                    SetWindowPos(
                         foregroundWindow,
                         IntPtr.Zero,
                         0, 0,
@@ -141,7 +141,7 @@ namespace URLTossLauncherW
                     );
                     foreach (Process instance in processes)
                     {
-                        bool moveWindow = SetWindowPos(
+                        SetWindowPos(
                             instance.MainWindowHandle,
                             foregroundWindow,
                             0, 0,
@@ -154,7 +154,7 @@ namespace URLTossLauncherW
             }
             catch (Exception ex)
             {
-                EventLog.WriteEntry("URLTOSS", ex.Message.ToString(), EventLogEntryType.Error, 8883);
+                EventLog.WriteEntry("URLTOSS", ex.Message, EventLogEntryType.Error, 8883);
             }
         }
 
