@@ -195,13 +195,8 @@ namespace URLTossLauncherW
 
             proc.Start();
 
-            string strBrowser = "";
-
             FileInfo finfo = new FileInfo(IPATH);
-            strBrowser = finfo.Name.Replace(finfo.Extension, "");
-
-
-            return strBrowser;
+            return finfo.Name.Replace(finfo.Extension, "");
         }
 
         private string execChrome(string strUrl)
@@ -235,13 +230,8 @@ namespace URLTossLauncherW
                 proc.Start();
             }
 
-            string strBrowser = "";
-
             FileInfo finfo = new FileInfo(strPath);
-            strBrowser = finfo.Name.Replace(finfo.Extension, "");
-
-
-            return strBrowser;
+            return finfo.Name.Replace(finfo.Extension, "");
         }
 
         private string execChromiumEdge(string strUrl)
@@ -275,13 +265,8 @@ namespace URLTossLauncherW
                 proc.Start();
             }
 
-            string strBrowser = "";
-
             FileInfo finfo = new FileInfo(strPath);
-            strBrowser = finfo.Name.Replace(finfo.Extension, "");
-
-
-            return strBrowser;
+            return finfo.Name.Replace(finfo.Extension, "");
         }
     }
 }
